@@ -32,7 +32,7 @@ namespace IS.DaldeNia.DAL.Stealing
             }
             count = _unitOfWork.ExecuteQuery<int>("SELECT COUNT(*) FROM (" + source + ") t").First();
             return
-                _unitOfWork.ExecuteQuery<CarConstraintRegisterView>(GetPaging(source, start, limit, sortString)).
+                _unitOfWork.ExecuteQuery<CarConstraintRegisterView>(StealingSpecialDocumentWebDAO.GetPaging(source, start, limit, sortString)).
                     ToList();
         }
 

@@ -226,7 +226,7 @@ namespace IS.DaldeNia.DAL.Stealing
                         // The car details are read through a separate UnitOfWork built with false,
                         // not through this DAO's context.
                         var carView = new CarViewDAO(new UnitOfWork(false)).GetByCarId(carId.Value);
-                        message = CarDAO.GetCheckNumberMessage(carView, "заводским номером");
+                        message = GetCheckNumberMessage(carView, "заводским номером");
                         return carView;
                     }
                     else

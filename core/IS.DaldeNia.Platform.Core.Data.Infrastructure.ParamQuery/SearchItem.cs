@@ -1,0 +1,10 @@
+namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
+{
+    /// <summary>
+    /// Значение фильтра по полю таблицы.
+    /// </summary>
+    public class SearchItem
+    {
+        public string Value { get; set; }
+    }
+}

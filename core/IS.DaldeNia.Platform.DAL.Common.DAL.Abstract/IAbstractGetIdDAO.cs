@@ -1,0 +1,7 @@
+namespace IS.DaldeNia.Platform.DAL.Common.DAL.Abstract
+{
+    public interface IAbstractGetIdDAO<T>
+    {
+        T GetById(long id);
+    }
+}
