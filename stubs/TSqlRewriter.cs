@@ -21,7 +21,6 @@ namespace SqlServerOnSqlite
             public string[] Parameters;
             public string Body;
             public bool IsProcedure;
-            public bool IsTable;
         }
 
         /// <summary>
@@ -51,8 +50,7 @@ namespace SqlServerOnSqlite
                 routines[function.Groups[1].Value] = new Routine
                 {
                     Parameters = ParameterNames(function.Groups[2].Value),
-                    Body = body,
-                    IsTable = isTable
+                    Body = body
                 };
                 return true;
             }
