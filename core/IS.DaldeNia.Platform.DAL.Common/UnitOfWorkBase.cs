@@ -39,6 +39,7 @@ namespace IS.DaldeNia.Platform.DAL.Common
         /// </summary>
         private object[] ToConnectionParameters(object[] parameters)
         {
+            var factory = DbProviderFactories.GetFactory(Database.Connection);
             return parameters.Select(x =>
             {
                 var parameter = x as DbParameter;
@@ -46,7 +47,7 @@ namespace IS.DaldeNia.Platform.DAL.Common
                 {
                     return x;
                 }
-                var own = Database.Connection.CreateCommand().CreateParameter();
+                var own = factory.CreateParameter();
                 own.ParameterName = parameter.ParameterName;
                 own.Value = parameter.Value;
                 return own;
