@@ -32,12 +32,12 @@ namespace IS.DaldeNia.DAL.Stealing
         public bool IsCarOnConstraint(Core.Data.CarView car, DateTime currentDate)
         {
             // An active restriction has no removal date or one after currentDate. Any single
-            // identifier matching is enough; PSM and SVR pairs count only when the car's own
-            // series is present, so a null series never matches a null register row.
+            // identifier matching is enough; each number and each PSM or SVR pair counts only when
+            // the car has it, so a missing number never matches a register row that also lacks it.
             Core.Data.CarConstraintRegister result = DbSetView.
                 Where(p =>
                     (p.DateRemoval == null || p.DateRemoval > currentDate) &&
-                    (p.GrzNumber == car.GrzSerieNumber ||
+                    ((car.GrzSerieNumber != null && p.GrzNumber == car.GrzSerieNumber) ||
                     (car.PsmSerie != null && p.PsmNumber == car.PsmNumber && p.PsmSerie == car.PsmSerie) ||
                     (car.DiscardPsmSerie != null &&
                     car.DiscardPsmNumber != null &&
@@ -48,10 +48,10 @@ namespace IS.DaldeNia.DAL.Stealing
                     car.DiscardSvrNumber != null &&
                     p.SvrSerie == car.DiscardSvrSerie &&
                     p.SvrNumber == car.DiscardSvrNumber) ||
-                    p.WorkNumber == car.WorkNumber ||
-                    p.EngineNumber == car.EngineNumber ||
-                    p.TransmissionNumber == car.TransmissionNumber ||
-                    p.MainAxleNumber == car.MainAxleNumber)
+                    (car.WorkNumber != null && p.WorkNumber == car.WorkNumber) ||
+                    (car.EngineNumber != null && p.EngineNumber == car.EngineNumber) ||
+                    (car.TransmissionNumber != null && p.TransmissionNumber == car.TransmissionNumber) ||
+                    (car.MainAxleNumber != null && p.MainAxleNumber == car.MainAxleNumber))
                 ).OrderByDescending(p => p.DateConstraint).FirstOrDefault();
 
             // The ordering by DateConstraint does not change the result here; only whether any row

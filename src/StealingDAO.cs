@@ -579,9 +579,9 @@ namespace IS.DaldeNia.DAL.Stealing
 
         private StealingCarInfo GetStealingPsm(string psmSerie, int? psmNumber, bool findWithReturn = false)
         {
-            // There is no validity check here, so a null series with a null number still runs the
-            // query.
-            var psmNumberCarsQuery = DbSet.Where(x => x.PsmSerie.ToUpper() == psmSerie.ToUpper() && x.PsmNumber == psmNumber);
+            // A missing series or number matches nothing, so a car without this PSM is not matched
+            // to stolen records that also lack one.
+            var psmNumberCarsQuery = DbSet.Where(x => psmSerie != null && psmNumber != null && x.PsmSerie.ToUpper() == psmSerie.ToUpper() && x.PsmNumber == psmNumber);
 
             var psmNumberCars = AddNotStelingQueryParam(psmNumberCarsQuery, findWithReturn).ToList();
 
@@ -605,7 +605,7 @@ namespace IS.DaldeNia.DAL.Stealing
 
         private StealingCarInfo GetStealingSvr(string svrSerie, int? svrNumber, bool findWithReturn = false)
         {
-            var svrNumberCarsQuery = DbSet.Where(x => x.SvrSerie.ToUpper() == svrSerie.ToUpper() && x.SvrNumber == svrNumber);
+            var svrNumberCarsQuery = DbSet.Where(x => svrSerie != null && svrNumber != null && x.SvrSerie.ToUpper() == svrSerie.ToUpper() && x.SvrNumber == svrNumber);
 
             var svrNumberCars = AddNotStelingQueryParam(svrNumberCarsQuery, findWithReturn).ToList();
 

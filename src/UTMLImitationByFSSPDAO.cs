@@ -28,10 +28,11 @@ namespace IS.DaldeNia.DAL.Stealing
                 var replyItem = _unitOfWork.DbSet<FSSPReplyItem>().SingleOrDefault(x => x.FSSPRequestItem.Id == reqItem.Id);
                 if (replyItem != null)
                 {
-                    var php = _unitOfWork.DbSet<PhysicalPerson>().Single(x => x.Id == replyItem.Person_Id);
+                    var php = _unitOfWork.DbSet<PhysicalPerson>().SingleOrDefault(x => x.Id == replyItem.Person_Id);
                     if (php != null)
                     {
-                        if (!DbSet.Any(x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id))
+                        if (!DbSet.Local.Any(x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id) &&
+                            !DbSet.Any(x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id))
                         {
                             DbSet.Add(new UTMLimitationByFSSP
                                           {

@@ -70,6 +70,8 @@ namespace IS.DaldeNia.DAL.Stealing.Tests
             var date = new DateTime(2024, 5, 1);
 
             Assert.False(dao.IsCarOnConstraint(car(), date));
+            Add(new CarConstraintRegister { Inspectorate = inspectorate, OwnerName = "Без номеров", DateConstraint = new DateTime(2024, 1, 1) });
+            Assert.False(dao.IsCarOnConstraint(new CarView(), date));
             foreach (var match in new Action<CarView>[]
             {
                 x => x.EngineNumber = "Д-1", x => x.GrzSerieNumber = "0001 АА 50", x => x.MainAxleNumber = "M",

@@ -237,6 +237,7 @@ namespace IS.DaldeNia.DAL.Stealing.Tests
                 new object[] { found.Id, found.Message, found.Status, type, number });
             Assert.Equal("Машины найдены в реестре угона", StealingHelper.CheckStealing(new CarView { EngineNumber = "Д-1" }, out type, out number, true).Message);
 
+            Add(new Core.Data.Stealing { Inspectorate_Id = inspectorate.Id, EngineNumber = "К-9", DateStealing = new DateTime(2024, 3, 1) });
             var missing = StealingHelper.CheckStealing(new CarView { EngineNumber = "Д-2" }, out type, out number);
             Assert.Equal(new object[] { null, "Машина отсутствует в реестре угона", Status.Подтвержден, null, null },
                 new object[] { missing.Id, missing.Message, missing.Status, type, number });
