@@ -1,6 +1,7 @@
 using System;
 using System.Data.Entity;
 using System.Linq;
+using System.Linq.Expressions;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 
@@ -31,8 +32,8 @@ namespace IS.DaldeNia.DAL.Stealing
                     var php = _unitOfWork.DbSet<PhysicalPerson>().SingleOrDefault(x => x.Id == replyItem.Person_Id);
                     if (php != null)
                     {
-                        if (!DbSet.Local.Any(x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id) &&
-                            !DbSet.Any(x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id))
+                        Expression<Func<UTMLimitationByFSSP, bool>> sameLimitation = x => x.ActivateDate == activateDate && x.BirthDate == php.BirthDate && x.Firstname == php.Firstname && x.Surname == php.Surname && x.Middlename == php.Middlename && x.Inspectorate_Id == Current.Inspectorate_Id;
+                        if (!DbSet.Local.AsQueryable().Any(sameLimitation) && !DbSet.Any(sameLimitation))
                         {
                             DbSet.Add(new UTMLimitationByFSSP
                                           {
