@@ -44,12 +44,11 @@ namespace IS.DaldeNia.DAL.Stealing.Helper
         {
             using (var unit = new UnitOfWork(false))
             {
-                var stealingInfos = new List<StealingCarInfo>();
                 var dao = new StealingDAO(unit);
 
                 // Only the first group is checked. When that group's list is empty, the result is
                 // "not found" even if later groups hold matches.
-                stealingInfos = dao.GetStealingByCarView(carView, false);
+                var stealingInfos = dao.GetStealingByCarView(carView, false);
 
                 // The isCheckup flag switches only the wording between singular and plural. The
                 // status is the same either way.
@@ -64,11 +63,9 @@ namespace IS.DaldeNia.DAL.Stealing.Helper
                         var steal = stealingInfo.StealingList.FirstOrDefault();
                         if (steal != null)
                         {
-                            {
-                                type = stealingInfo.Type;
-                                number = stealingInfo.Number;
-                                return new CheckBaseResponse(steal.Id, isCheckup ? "Машины найдены в реестре угона" : "Машина найдена в реестре угона", Status.НеПодтвержден);
-                            }
+                            type = stealingInfo.Type;
+                            number = stealingInfo.Number;
+                            return new CheckBaseResponse(steal.Id, isCheckup ? "Машины найдены в реестре угона" : "Машина найдена в реестре угона", Status.НеПодтвержден);
                         }
 
                         type = null;
