@@ -555,12 +555,12 @@ namespace IS.DaldeNia.DAL.Stealing
             return result;
         }
 
-        private StealingCarInfo GetStealingTransmission(string TransmissionNumber, bool findWithReturn = false)
+        private StealingCarInfo GetStealingTransmission(string transmissionNumber, bool findWithReturn = false)
         {
             List<Stealing> transmissionNumberCars = new List<Stealing>();
-            if (StringParser.IsAggregateNumber(TransmissionNumber))
+            if (StringParser.IsAggregateNumber(transmissionNumber))
             {
-                var transmissionNumberCarsQuery = _unitOfWork.DbSet<Stealing>().Where(e => e.TransmissionNumber.ToUpper() == TransmissionNumber.ToUpper());
+                var transmissionNumberCarsQuery = _unitOfWork.DbSet<Stealing>().Where(e => e.TransmissionNumber.ToUpper() == transmissionNumber.ToUpper());
                 transmissionNumberCars = AddNotStelingQueryParam(transmissionNumberCarsQuery, findWithReturn).ToList();
             }
 
