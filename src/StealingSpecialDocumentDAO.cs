@@ -322,7 +322,7 @@ namespace IS.DaldeNia.DAL.Stealing
             _unitOfWork.SaveChanges();
         }
 
-        void operation(StealingSpecialDocument x)
+        void ClearOperationLink(StealingSpecialDocument x)
         {
             StealingSpecialDocument ssd = DbSet.FirstOrDefault(z => z.Id == x.Id);
             if (ssd != null) ssd.Operation_Id = null;
